@@ -1448,4 +1448,33 @@ namespace NinjaTrader.NinjaScript.Indicators
 
         #endregion
     }
+
+    // BidAsk = bid | ask columns; Delta = ask - bid; Volume = ask + bid.
+    public enum TapePrintLiteStyle
+    {
+        BidAsk,
+        Delta,
+        Volume
+    }
+
+    // Where the bar statistics block stands: above the high or below the low.
+    public enum TapePrintLiteStatsLocation
+    {
+        AboveBar,
+        BelowBar
+    }
+
+    // Diagonal: ask(p) vs bid(p-1). Horizontal: same level.
+    public enum TapePrintLiteImbalanceMode
+    {
+        Diagonal,
+        Horizontal
+    }
+
+    // Multiplier: strong >= Ratio x weak. Percentage: (strong-weak)/(strong+weak) >= Ratio.
+    public enum TapePrintLiteRatioMode
+    {
+        Multiplier,
+        Percentage
+    }
 }
