@@ -523,6 +523,9 @@ namespace NinjaTrader.NinjaScript.Indicators
                         // The session start is recorded only when the bar's footprint is created,
                         // so each bar is checked once.
                         if (Bars.IsFirstBarOfSession) sessStarts.Add(CurrentBar);
+                        // A bar first seen live after its first tick (no tick replay) already holds
+                        // volume from before: that volume is its baseline, not one trade.
+                        if (State == State.Realtime && !IsFirstTickOfBar) b.LastVolume = vol;
                         // HistoryBars: once replay has moved HistoryBars+1 bars past
                         // a bar, that bar will never be drawn again - drop its data
                         // and its colour overrides.
