@@ -811,7 +811,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 // Aliased mode gives crisp cell edges. The previous mode is restored in `finally`.
                 RenderTarget.AntialiasMode = AntialiasMode.Aliased;
                 // Pixel height of one level, never below 1.
-                float rowH = (float)Math.Max(1f, chartScale.GetPixelsForDistance(LevelSize));
+                float rowH = Math.Max(1f, chartScale.GetPixelsForDistance(LevelSize));
                 float barDist = chartControl.Properties.BarDistance;
                 ComputeLayout(barDist);
                 // Example: a 36 px column allows about 15.6 px of font width. With rowH 14, fontPx
@@ -821,7 +821,7 @@ namespace NinjaTrader.NinjaScript.Indicators
                 // numbers.
                 float fontPx = (float)Math.Min(Math.Min(MaxFontSize, rowH * 0.78), fitW);
                 // Stat lines shrink with the bar spacing when auto-fit is on.
-                float eff = AutoFit ? Math.Max(7f, Math.Min((float)StatsFontSize, (barDist - 6f) / 4.2f)) : StatsFontSize;
+                float eff = AutoFit ? Math.Max(7f, Math.Min(StatsFontSize, (barDist - 6f) / 4.2f)) : StatsFontSize;
                 // Example: BarDistance 40 gives eff = max(7, min(11, 34 / 4.2 ≈ 8.1)) ≈ 8.1. With
                 // 9 characters, cumPx = max(6, min(8.1, 36 / 5.58 ≈ 6.45)) ≈ 6.45.
                 float cumPx = AutoFit && StatsCumDelta
@@ -1012,8 +1012,8 @@ namespace NinjaTrader.NinjaScript.Indicators
                 // Opacity is reset because the brush may still carry a cell opacity from
                 // DrawFootprint.
                 dx.B[col].Opacity = 1f;
-                RenderTarget.DrawLine(new SharpDX.Vector2(x, (float)cs.GetYByValue(barHigh)),
-                    new SharpDX.Vector2(x, (float)cs.GetYByValue(barLow)), dx.B[col], 1f);
+                RenderTarget.DrawLine(new SharpDX.Vector2(x, cs.GetYByValue(barHigh)),
+                    new SharpDX.Vector2(x, cs.GetYByValue(barLow)), dx.B[col], 1f);
                 float yO = cs.GetYByValue(barOpen), yC = cs.GetYByValue(barClose);
                 // Height is at least 1 px, so a doji body stays visible.
                 Fill(new SharpDX.RectangleF(x - bodyW / 2, Math.Min(yO, yC), bodyW, Math.Max(1, Math.Abs(yO - yC))), dx, col, 1.0);
