@@ -1156,16 +1156,16 @@ namespace NinjaTrader.NinjaScript.Indicators
 
             // Stacked (within-bar) imbalance outlines: buy stacks on the ask
             // column, sell stacks on the bid column.
-            Func<int, float> rowMid = key => cs.GetYByValue(LevelMid(key)) - rowH / 2;
-            // st[0] is the lowest level and st[1] the highest. `rowMid` returns a row's top edge,
+            Func<int, float> rowTop = key => cs.GetYByValue(LevelMid(key)) - rowH / 2;
+            // st[0] is the lowest level and st[1] the highest. `rowTop` returns a row's top edge,
             // and a higher price has a smaller y, so the box runs from the top of st[1] to the
             // bottom of st[0].
             if (ShowStackedImbalances)
             {
                 foreach (var st in info.BuyStacks)
-                    Outline(new SharpDX.RectangleF(askLeft - 1, rowMid(st[1]) - 1, colW + 2, rowMid(st[0]) - rowMid(st[1]) + rowH + 1), dx, "sask", dx.Dash, 2f);
+                    Outline(new SharpDX.RectangleF(askLeft - 1, rowTop(st[1]) - 1, colW + 2, rowTop(st[0]) - rowTop(st[1]) + rowH + 1), dx, "sask", dx.Dash, 2f);
                 foreach (var st in info.SellStacks)
-                    Outline(new SharpDX.RectangleF(bidLeft - 1, rowMid(st[1]) - 1, colW + 2, rowMid(st[0]) - rowMid(st[1]) + rowH + 1), dx, "sbid", dx.Dash, 2f);
+                    Outline(new SharpDX.RectangleF(bidLeft - 1, rowTop(st[1]) - 1, colW + 2, rowTop(st[0]) - rowTop(st[1]) + rowH + 1), dx, "sbid", dx.Dash, 2f);
             }
         }
 
